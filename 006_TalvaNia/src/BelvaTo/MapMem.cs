@@ -1,0 +1,51 @@
+namespace BelvaTo
+{
+    using System;
+    using System.IO.MemoryMappedFiles;
+    using System.Runtime.InteropServices;
+    using System.Text;
+
+
+    public class MapMem
+    {
+        public string MappedMemName; 
+
+        public string ReadMappedMemory()
+        {
+            using (MemoryMappedFile mappedFile = MemoryMappedFile.OpenExisting(MappedMemName, MemoryMappedFileRights.ReadWrite))
+            {
+                using (MemoryMappedViewAccessor accessor = mappedFile.CreateViewAccessor())
+                {
+                    byte[] buffer = new byte[4];
+                    accessor.ReadArray(0, buffer, 0, (int)Marshal.SizeOf(typeof(int)));
+                    var post = accessor.ReadInt32(0);
+
+                    byte[] buffer2 = new byte[post];
+                    accessor.ReadArray(8, buffer2, 0, post);
+                    return Encoding.UTF8.GetString(buffer2).Trim();
+                }
+            }
+        }
+
+        public void WriteMappedMemory(string memoryMessage)
+        {
+            using (MemoryMappedFile mappedFile = MemoryMappedFile.OpenExisting(MappedMemName, MemoryMappedFileRights.ReadWrite))
+            {
+                using (MemoryMappedViewAccessor accessor = mappedFile.CreateViewAccessor())
+                {
+                    byte[] buffer = new byte[4];
+                    int messageLength = accessor.ReadInt32(4);
+
+                    var actMessageLength = memoryMessage.Length;
+                    var byteMessage = new byte[actMessageLength];
+                    if (messageLength < memoryMessage.Length)
+                        return;
+                    Encoding.ASCII.GetBytes(memoryMessage, 0, memoryMessage.Length, byteMessage, 0);
+
+                    accessor.Write(0, actMessageLength);
+                    accessor.WriteArray(8, byteMessage, 0, actMessageLength);
+                }
+            }
+        }
+    }
+}
