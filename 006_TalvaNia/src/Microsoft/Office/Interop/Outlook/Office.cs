@@ -69,4 +69,43 @@ namespace Microsoft.Office.Interop.Outlook
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0xf075)]
         void Send();
     }
+
+    [ComImport, Guid("00063001-0000-0000-C000-000000000046"), TypeIdentifier]
+    public interface _Application
+    {
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(0x10a)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object CreateItem([In] OlItemType ItemType);
+    }
+
+    [ComImport, Guid("00063001-0000-0000-C000-000000000046"), CoClass(typeof(ApplicationClass)), TypeIdentifier]
+    public interface Application : _Application
+    {
+    }
+
+    [ComImport, Guid("0006F03A-0000-0000-C000-000000000046")]
+    public class ApplicationClass
+    {
+    }
+
+    [ComImport, Guid("00063034-0000-0000-C000-000000000046"), TypeIdentifier]
+    public interface MailItem : _MailItem
+    {
+    }
+
+    [TypeIdentifier("00062FFF-0000-0000-C000-000000000046", "Microsoft.Office.Interop.Outlook.OlItemType")]
+    public enum OlItemType
+    {
+        olMailItem = 0
+    }
+
+    [ComImport, Guid("00063007-0000-0000-C000-000000000046"), TypeIdentifier]
+    public interface Attachment
+    {
+    }
+
+    [ComImport, Guid("00063045-0000-0000-C000-000000000046"), TypeIdentifier]
+    public interface Recipient
+    {
+    }
 }
