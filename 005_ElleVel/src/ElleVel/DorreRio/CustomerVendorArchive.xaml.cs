@@ -5,6 +5,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using Patagames.Pdf.Net.Controls.Wpf;
 using ElleVel.Common;
+using DatevDocumentManagement;
 using Patagames.Pdf.Net;
 using System.Windows.Controls;
 using System.Collections.Generic;

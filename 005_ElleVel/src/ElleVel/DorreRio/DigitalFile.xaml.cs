@@ -1,5 +1,6 @@
 using ElleVel.JalleroTrennblattgenerierung;
 using ElleVel.Common;
+using DatevDocumentManagement;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using ElleVel.Common;
+using DatevDocumentManagement;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CommandLine;

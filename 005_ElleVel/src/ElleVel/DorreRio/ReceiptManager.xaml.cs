@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using Patagames.Pdf.Net.Controls.Wpf;
 using ElleVel.Common;
+using DatevDocumentManagement;
 using Patagames.Pdf.Net;
 using System.Windows.Controls;
 using System.Collections.Generic;
