@@ -510,7 +510,7 @@ namespace ElleVel.DorreRio
             {
                 RootDirectories = o.TryGetValue("rootDir", out val) ? val.ToString().Split(';') : null;
             }
-            PrivateInbox = o.TryGetValue("privateInbox", out val) ? val.ToString() : @"c:\\scan";
+            PrivateInbox = o.TryGetValue("privateInbox", out val) ? val.ToString() : @"c:\scan";
             // A local inbox defaults to c:\scan only when the private inbox is set to some other
             // path. That keeps the same folder from being listed twice.
             LocalInbox = o.TryGetValue("localInbox", out val) ? val.ToString() : !(String.IsNullOrEmpty(PrivateInbox) || PrivateInbox.Contains(@"c:\scan")) ? @"c:\\scan" : null;
