@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.Outlook
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("0006303C-0000-0000-C000-000000000046"), TypeIdentifier, DefaultMember("Item")]
+    [ComImport, Guid("0006303C-0000-0000-C000-000000000046"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), DefaultMember("Item")]
     public interface Attachments : IEnumerable
     {
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x65)]
@@ -14,7 +14,7 @@ namespace Microsoft.Office.Interop.Outlook
         Attachment Add([In, MarshalAs(UnmanagedType.Struct)] object Source, [In, Optional, MarshalAs(UnmanagedType.Struct)] object Type, [Optional, In, MarshalAs(UnmanagedType.Struct)] object Position, [Optional, In, MarshalAs(UnmanagedType.Struct)] object DisplayName);
     }
 
-    [ComImport, Guid("0006303B-0000-0000-C000-000000000046"), TypeIdentifier, DefaultMember("Item")]
+    [ComImport, Guid("0006303B-0000-0000-C000-000000000046"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch), DefaultMember("Item")]
     public interface Recipients : IEnumerable
     {
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x6f)]
@@ -22,7 +22,7 @@ namespace Microsoft.Office.Interop.Outlook
         Recipient Add([In, MarshalAs(UnmanagedType.BStr)] string Name);
     }
 
-    [ComImport, Guid("00063034-0000-0000-C000-000000000046"), TypeIdentifier]
+    [ComImport, Guid("00063034-0000-0000-C000-000000000046"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface _MailItem
     {
         [DispId(0xf815)]
@@ -70,7 +70,7 @@ namespace Microsoft.Office.Interop.Outlook
         void Send();
     }
 
-    [ComImport, Guid("00063001-0000-0000-C000-000000000046"), TypeIdentifier]
+    [ComImport, Guid("00063001-0000-0000-C000-000000000046"), TypeIdentifier, InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface _Application
     {
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x10a)]
