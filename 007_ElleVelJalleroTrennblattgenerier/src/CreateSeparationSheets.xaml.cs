@@ -49,7 +49,6 @@ namespace ElleVel.JalleroTrennblattgenerierung
             {
                 subfolders.Add(new KeyValuePair<string, string>("Darlehen", "Darlehen"));
                 subfolders.Add(new KeyValuePair<string, string>("Aktennotiz", "Aktennotiz"));
-                subfolders.Add(new KeyValuePair<string, string>("Ustju", "Ustju"));
             }
             lbSubfolders.ItemsSource = subfolders;
             txtYear.IsEnabled = folder.Equals("Archiv");

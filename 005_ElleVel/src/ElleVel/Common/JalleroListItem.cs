@@ -33,7 +33,7 @@ namespace ElleVel.Common
         public bool ItemIsExpanded { get; set; }
         public int ItemChildPdfs { get; set; }
         public bool ItemIsSelected { get; set; }
-        public TreeViewItem ItemTreeViewItem { get; set; }
+        public TreeViewItem ItemTreeViewItem { get; set; } = new TreeViewItem();
 
         public string ItemNewFileName { get; set; }
         public string ItemDestinationPath { get; set; }

@@ -1198,8 +1198,8 @@ namespace ElleVel.DorreRio
         }
         internal void ChangeBackgroundForegroundColor(bool selected)
         {
-            // Each selected item must have ItemTreeViewItem set, which ChangeSelectedState and
-            // DragEnter do, before the colours can be applied.
+            // An item's ItemTreeViewItem is its tree node once ChangeSelectedState or DragEnter
+            // has set it; until then the colours go to the detached node that it starts with.
             foreach (var item in SelectedListItems)
             {
                 if (selected)

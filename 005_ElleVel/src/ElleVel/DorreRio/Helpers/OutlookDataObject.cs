@@ -55,7 +55,7 @@ namespace ElleVel.DorreRio.Helpers
             return names;
         }
 
-        /// <summary>Asks the data object for each file's contents by its index, as a stream or a global memory block.</summary>
+        /// <summary>Asks the data object for each file's contents by its index, as a stream, a storage (a mail item) or a global memory block.</summary>
         private MemoryStream[] GetFileContents(int count)
         {
             var comData = (ComTypes.IDataObject)data;
@@ -68,12 +68,14 @@ namespace ElleVel.DorreRio.Helpers
                     dwAspect = ComTypes.DVASPECT.DVASPECT_CONTENT,
                     lindex = i,
                     ptd = IntPtr.Zero,
-                    tymed = ComTypes.TYMED.TYMED_ISTREAM | ComTypes.TYMED.TYMED_HGLOBAL
+                    tymed = ComTypes.TYMED.TYMED_ISTREAM | ComTypes.TYMED.TYMED_ISTORAGE | ComTypes.TYMED.TYMED_HGLOBAL
                 };
                 comData.GetData(ref format, out ComTypes.STGMEDIUM medium);
                 try
                 {
-                    contents[i] = new MemoryStream(medium.tymed == ComTypes.TYMED.TYMED_ISTREAM ? ReadStream(medium.unionmember) : ReadGlobal(medium.unionmember));
+                    contents[i] = new MemoryStream(medium.tymed == ComTypes.TYMED.TYMED_ISTREAM ? ReadStream(medium.unionmember)
+                        : medium.tymed == ComTypes.TYMED.TYMED_ISTORAGE ? ReadStorage(medium.unionmember)
+                        : ReadGlobal(medium.unionmember));
                 }
                 finally
                 {
@@ -99,6 +101,29 @@ namespace ElleVel.DorreRio.Helpers
             }
         }
 
+        /// <summary>Copies the storage into a new compound file in memory and reads that file's bytes (a whole .msg).</summary>
+        private static byte[] ReadStorage(IntPtr pointer)
+        {
+            var storage = (IStorage)Marshal.GetObjectForIUnknown(pointer);
+            ILockBytes lockBytes = CreateILockBytesOnHGlobal(IntPtr.Zero, true);
+            IStorage copy = StgCreateDocfileOnILockBytes(lockBytes, StgmCreate | StgmReadWrite | StgmShareExclusive, 0);
+            try
+            {
+                storage.CopyTo(0, IntPtr.Zero, IntPtr.Zero, copy);
+                copy.Commit(0); // STGC_DEFAULT
+                lockBytes.Stat(out ComTypes.STATSTG stat, 1); // STATFLAG_NONAME
+                var bytes = new byte[stat.cbSize];
+                lockBytes.ReadAt(0, bytes, bytes.Length, out _);
+                return bytes;
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(copy);
+                Marshal.ReleaseComObject(lockBytes);
+                Marshal.ReleaseComObject(storage);
+            }
+        }
+
         private static byte[] ReadGlobal(IntPtr global)
         {
             IntPtr pointer = GlobalLock(global);
@@ -113,6 +138,40 @@ namespace ElleVel.DorreRio.Helpers
                 GlobalUnlock(global);
             }
         }
+
+        private const int StgmReadWrite = 0x2, StgmShareExclusive = 0x10, StgmCreate = 0x1000;
+
+        /// <summary>IStorage up to Commit, in its vtable order.</summary>
+        [ComImport, Guid("0000000B-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        private interface IStorage
+        {
+            void CreateStream([MarshalAs(UnmanagedType.LPWStr)] string name, int mode, int reserved1, int reserved2, out ComTypes.IStream stream);
+            void OpenStream([MarshalAs(UnmanagedType.LPWStr)] string name, IntPtr reserved1, int mode, int reserved2, out ComTypes.IStream stream);
+            void CreateStorage([MarshalAs(UnmanagedType.LPWStr)] string name, int mode, int reserved1, int reserved2, out IStorage storage);
+            void OpenStorage([MarshalAs(UnmanagedType.LPWStr)] string name, IStorage priority, int mode, IntPtr exclude, int reserved, out IStorage storage);
+            void CopyTo(int excludeCount, IntPtr excludeIids, IntPtr excludeNames, IStorage destination);
+            void MoveElementTo([MarshalAs(UnmanagedType.LPWStr)] string name, IStorage destination, [MarshalAs(UnmanagedType.LPWStr)] string newName, int flags);
+            void Commit(int commitFlags);
+        }
+
+        /// <summary>ILockBytes up to Stat, in its vtable order.</summary>
+        [ComImport, Guid("0000000A-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        private interface ILockBytes
+        {
+            void ReadAt(long offset, [Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] buffer, int count, out int read);
+            void WriteAt(long offset, IntPtr buffer, int count, out int written);
+            void Flush();
+            void SetSize(long size);
+            void LockRegion(long offset, long count, int lockType);
+            void UnlockRegion(long offset, long count, int lockType);
+            void Stat(out ComTypes.STATSTG stat, int statFlag);
+        }
+
+        [DllImport("ole32.dll", PreserveSig = false)]
+        private static extern ILockBytes CreateILockBytesOnHGlobal(IntPtr hGlobal, bool deleteOnRelease);
+
+        [DllImport("ole32.dll", PreserveSig = false)]
+        private static extern IStorage StgCreateDocfileOnILockBytes(ILockBytes lockBytes, int mode, int reserved);
 
         [DllImport("ole32.dll")]
         private static extern void ReleaseStgMedium(ref ComTypes.STGMEDIUM medium);
