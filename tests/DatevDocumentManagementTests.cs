@@ -19,15 +19,15 @@ namespace Program.Tests
         public int Port { get; }
         public string Store => Scratch["store"];
 
-        public DatevServerFixture() : this(false) { }
+        public DatevServerFixture() : this(null) { }
 
-        internal DatevServerFixture(bool dmsDown)
+        internal DatevServerFixture(string option)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            var args = $"\"{Run.Exe("DatevServer.exe")}\" {Port} \"{Run.Exe("masterdata.json")}\" \"{Store}\"" + (dmsDown ? " --dms-down" : "");
+            var args = $"\"{Run.Exe("DatevServer.exe")}\" {Port} \"{Run.Exe("masterdata.json")}\" \"{Store}\"" + (option != null ? " " + option : "");
             process = Process.Start(new ProcessStartInfo("mono", args) { UseShellExecute = false, RedirectStandardOutput = true });
             var listening = new ManualResetEventSlim();
             process.OutputDataReceived += (s, e) => { if (e.Data?.Contains("listening") == true) listening.Set(); };
@@ -141,12 +141,15 @@ namespace Program.Tests
         [Fact]
         public void DmsDownMovesTheFileIntoTheDimpShareBesideItsXml()
         {
-            using (var down = new DatevServerFixture(true))
+            using (var down = new DatevServerFixture("--dms-down"))
             using (var scratch = new Scratch())
             {
+                var file = Put(scratch["clients/5102235/Perso/pass-dimp.pdf"]);
+                Assert.Equal(99, down.Transfer(scratch.Dir, down.Request("File", scratch["clients/5102235"], file: file)).Code);
+                Assert.True(File.Exists(file));
+
                 // The DIMP share \\172.25.207.61\DIMP is, on this machine, a folder of that literal name in the working folder.
                 var dimp = Directory.CreateDirectory(scratch.Dir + "/" + @"\\172.25.207.61\DIMP").FullName;
-                var file = Put(scratch["clients/5102235/Perso/pass-dimp.pdf"]);
                 var result = down.Transfer(scratch.Dir, down.Request("File", scratch["clients/5102235"], file: file));
 
                 Assert.Equal(11, result.Code);
@@ -154,6 +157,26 @@ namespace Program.Tests
                 Assert.True(File.Exists(Path.Combine(dimp, "pass-dimp.pdf")));
                 Assert.Contains("<AblageNummer>155703</AblageNummer>", File.ReadAllText(Path.Combine(dimp, "DIMP_pass-dimp_155703.xml")));
                 Assert.Empty(down.Documents());
+            }
+        }
+
+        [Fact]
+        public void RefusedPostsAreRetriedWithTheirFolderYearAndARetriedSingleFileEndsWithSuccess()
+        {
+            using (var busy = new DatevServerFixture("--busy-once"))
+            using (var scratch = new Scratch())
+            {
+                var root = scratch["clients/5102235"];
+                Put(Path.Combine(root, "KOR", "2021", "KOR", "alt-busy.docx"));
+                Put(Path.Combine(root, "KOR", "brief-busy.docx"));
+                Assert.Equal(11, busy.Transfer(scratch.Dir, busy.Request("Folder", root, folder: "KOR")).Code);
+                var documents = busy.Documents();
+                Assert.Equal("2021", (string)documents["alt-busy.docx"]["year"]);
+                Assert.Equal(DateTime.Now.Year.ToString(), (string)documents["brief-busy.docx"]["year"]);
+
+                var file = Put(Path.Combine(root, "Perso", "ausweis-busy.pdf"));
+                Assert.Equal(11, busy.Transfer(scratch.Dir, busy.Request("File", root, file: file)).Code);
+                Assert.False(File.Exists(file));
             }
         }
 

@@ -169,12 +169,14 @@ namespace DatevDocumentManagement
                                 SetExitCode(0);
                             }
                             bool success = true;
-                            // Files that failed on their first attempt are retried here;
-                            // TryPostFile removes each entry once it succeeds or reaches its third
-                            // attempt, so the loop ends.
+                            // Files that failed on their first attempt are retried here with their
+                            // folder's year; TryPostFile removes each entry once it succeeds, reaches
+                            // its third attempt or gets the "user with id" error, so the loop ends.
+                            // A single file that succeeds on a retry ends the run with success.
                             while (PostFileError.Count > 0)
                             {
-                                TryPostFile(PostFileError[0], out success);
+                                TryPostFile(PostFileError[0], out success, PostFileError[0].Year);
+                                if (success && CurrentClient.TransferTyp.Equals("File")) { SetExitCode(SUCCESS); }
                             }
                         }
                         else
@@ -265,12 +267,14 @@ namespace DatevDocumentManagement
                 // A numeric folder name such as 2023 sets the year for its own files and those
                 // below it.
                 if (long.TryParse(currentFolder, out folderYear)) { CurrentYear = folderYear.ToString(); }
+                var year = CurrentYear;
 
                 string[] subfolders = (currentFolder.Equals("Archiv", StringComparison.OrdinalIgnoreCase)) ?
                                         Directory.GetDirectories(rootFolder, "????") : Directory.GetDirectories(rootFolder);
                 foreach (string folder in subfolders)
                 {
                     GetDirectoriesAndFiles(folder);
+                    CurrentYear = year;
                 }
                 GetFiles(rootFolder, currentFolder);
             }
@@ -289,11 +293,13 @@ namespace DatevDocumentManagement
             if (Directory.Exists(rootFolder))
             {
                 if (long.TryParse(foldercheck, out folderYear)) { CurrentYear = folderYear.ToString(); }
+                var year = CurrentYear;
 
                 string[] subfolders = Directory.GetDirectories(rootFolder);
                 foreach (string folder in subfolders)
                 {
                     GetStSDirectoriesAndFiles(folder);
+                    CurrentYear = year;
                 }
                 GetFiles(rootFolder, currentFolder);
             }
@@ -336,7 +342,7 @@ namespace DatevDocumentManagement
                         oldFileInfo = DetermineNewFileName(file);
                         fileInfo = new FileInfo(!string.IsNullOrEmpty(oldFileInfo) ? oldFileInfo : file);
                     }
-                    TryPostFile(new PostFile() { FullName = fileInfo.FullName, Folder = currentFolder, FolderReg = folderRegister, Info = fileInfo }, out success, CurrentYear);
+                    TryPostFile(new PostFile() { FullName = fileInfo.FullName, Folder = currentFolder, FolderReg = folderRegister, Info = fileInfo, Year = CurrentYear }, out success, CurrentYear);
                     DocCntr++;
                 }
             }
@@ -402,8 +408,8 @@ namespace DatevDocumentManagement
 
         /// <summary>
         /// Posts a file once. An "user with id" error jumps the counter to 4, so that file is
-        /// neither queued nor counted as failed. A first failure queues the file for a retry; the
-        /// third attempt marks the run as failed.
+        /// neither queued nor counted as failed, and a queued one leaves the queue. A first failure
+        /// queues the file for a retry; the third attempt marks the run as failed.
         /// </summary>
         private static void TryPostFile(PostFile file, out bool success, string year = null)
         {
@@ -414,6 +420,7 @@ namespace DatevDocumentManagement
             {
                 DebugLogger.Debug(response.Content);
                 file.TryPostCntr = 3;
+                PostFileError.Remove(file);
                 success = false;
             }
 

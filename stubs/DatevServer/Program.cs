@@ -1,5 +1,6 @@
 // Stand-in for the DATEV DMS and DUD services that 003 calls: master data from a JSON file, what is posted kept in a store folder.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -15,21 +16,23 @@ namespace DatevServer
         static JObject Data;
         static string Store;
         static bool DmsDown;
+        static HashSet<string> Refused;
 
         static int Main(string[] args)
         {
             if (args.Length < 3)
             {
-                Console.Error.WriteLine("usage: DatevServer <port> <masterdata.json> <store folder> [--dms-down]");
+                Console.Error.WriteLine("usage: DatevServer <port> <masterdata.json> <store folder> [--dms-down|--busy-once]");
                 return 2;
             }
             Data = JObject.Parse(File.ReadAllText(args[1]));
             Store = Directory.CreateDirectory(args[2]).FullName;
             DmsDown = args.Contains("--dms-down");
+            Refused = args.Contains("--busy-once") ? new HashSet<string>() : null;
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://*:{args[0]}/");
             listener.Start();
-            Console.WriteLine($"DatevServer listening on port {args[0]}, store {Store}" + (DmsDown ? ", DMS down" : ""));
+            Console.WriteLine($"DatevServer listening on port {args[0]}, store {Store}" + (DmsDown ? ", DMS down" : "") + (Refused != null ? ", busy once per document" : ""));
             while (true)
             {
                 var context = listener.GetContext();
@@ -82,6 +85,11 @@ namespace DatevServer
                     return;
                 }
                 var document = JObject.Parse(Encoding.UTF8.GetString(ReadBody(request)));
+                if (Refused != null && Refused.Add((string)document["description"]))
+                {
+                    Answer(response, 429, new JObject { ["error"] = "too_many_requests", ["error_description"] = "the DMS is busy, try again" });
+                    return;
+                }
                 var error = CheckDocument(document);
                 if (error != null)
                 {

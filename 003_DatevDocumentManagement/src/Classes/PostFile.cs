@@ -10,6 +10,7 @@ namespace DatevDocumentManagement.Classes
         public DtvApiFolderRegister FolderReg { get; set; }
         public FileInfo Info { get; set; }
         public int TryPostCntr { get; set; }
+        public string Year { get; set; }
 
         public PostFile()
         {

@@ -4,12 +4,8 @@ namespace DatevDocumentManagement.DtvApiManagement
 {
     public class DtvClientManagement
     {
-        /// <summary>
-        /// The static URL is rewritten on the first construction only; later instances keep the
-        /// first server, because the placeholder is gone by then.
-        /// </summary>
-        private static string GetClientsUrl = "<DatevServer>/datev/api/master-data/v1/clients?";
-        private static DtvHttp Http { get; set; }
+        private string GetClientsUrl = "<DatevServer>/datev/api/master-data/v1/clients?";
+        private DtvHttp Http { get; set; }
 
         public DtvClientManagement(DtvHttp dtvHttp)
         {

@@ -13,13 +13,13 @@ namespace DatevDocumentManagement.DtvApiManagement
 {
     public class DtvDocumentManagement
     { 
-        private static DtvHttp Http { get; set; }
+        private DtvHttp Http { get; set; }
 
         private static readonly Logger DebugLogger = LogManager.GetLogger("TransferToDatevDebug");
 
-        private static string GetDocumentsUrl = "<DatevServer>/datev/api/dms/v2/documents?";
-        private static string PostDocumentsUrl = "<DatevServer>/datev/api/dms/v2/documents/";
-        private static string DocumentsFileUrl = "<DatevServer>/datev/api/dms/v2/document-files/";
+        private string GetDocumentsUrl = "<DatevServer>/datev/api/dms/v2/documents?";
+        private string PostDocumentsUrl = "<DatevServer>/datev/api/dms/v2/documents/";
+        private string DocumentsFileUrl = "<DatevServer>/datev/api/dms/v2/document-files/";
 
         public DtvDocumentManagement(DtvHttp dtvHttp)
         {
@@ -42,6 +42,7 @@ namespace DatevDocumentManagement.DtvApiManagement
             var bytes = File.ReadAllBytes(fi.FullName);
             var MD5 = System.Security.Cryptography.MD5.Create();
             var hasheddata = MD5.ComputeHash(bytes);
+            MD5.Dispose();
 
             var dman_class = new DtvApiClass();
             var dman_domain = new DtvApiDomain();
@@ -66,9 +67,11 @@ namespace DatevDocumentManagement.DtvApiManagement
             if (resp.StatusCode.Equals(HttpStatusCode.InternalServerError) ||
                 resp.StatusCode.Equals(HttpStatusCode.ServiceUnavailable))
             {
-                CopyFileToDIMP(dman_document, fi, currentClient);
-                resp = new RestResponse();
-                resp.StatusCode = HttpStatusCode.Continue; 
+                if (CopyFileToDIMP(dman_document, fi, currentClient))
+                {
+                    resp = new RestResponse();
+                    resp.StatusCode = HttpStatusCode.Continue;
+                }
            }
 
             return resp;
@@ -99,7 +102,7 @@ namespace DatevDocumentManagement.DtvApiManagement
             }
         }
 
-        private static void CopyFileToDIMP(DtvApiDocument djsn, FileInfo fi, CurClient currentClient)
+        private bool CopyFileToDIMP(DtvApiDocument djsn, FileInfo fi, CurClient currentClient)
         {
             try
             {
@@ -120,10 +123,11 @@ namespace DatevDocumentManagement.DtvApiManagement
                     shareOS = CopyFileToUswc(djsn, fi, currentClient, DIMPFolder, user, pwd);
                 }
                 shareOS.Dispose();
+                return true;
             }
             catch (Exception)
             {
-                // ignored
+                return false;
             }
         }
 
@@ -131,10 +135,18 @@ namespace DatevDocumentManagement.DtvApiManagement
             string DIMPFolder, string user, string pwd)
         {
             var shareOS = new UncShareWithCredentials(DIMPFolder, user, pwd);
-            XmlDocument doc = CreateDIMPXmlFile(djsn, fi, currentClient);
-            doc.Save(Path.Combine(DIMPFolder,
-                "DIMP_" + Path.GetFileNameWithoutExtension(fi.FullName) + "_" + currentClient.DatevEoNr + ".xml"));
-            File.Move(fi.FullName, Path.Combine(DIMPFolder, fi.Name));
+            try
+            {
+                XmlDocument doc = CreateDIMPXmlFile(djsn, fi, currentClient);
+                doc.Save(Path.Combine(DIMPFolder,
+                    "DIMP_" + Path.GetFileNameWithoutExtension(fi.FullName) + "_" + currentClient.DatevEoNr + ".xml"));
+                File.Move(fi.FullName, Path.Combine(DIMPFolder, fi.Name));
+            }
+            catch (Exception)
+            {
+                shareOS.Dispose();
+                throw;
+            }
             return shareOS;
         }
 
@@ -148,11 +160,11 @@ namespace DatevDocumentManagement.DtvApiManagement
             var xmlstr =
                 @"{'?xml': { '@version': '1.0', '@encoding': 'utf-8' },"
                 + "'DimpDocument': { '@format': 'Dimp', '@version': '1', " +
-                @"'AblageBereich': 'Mandanten','AblageNummer': '" + currentClient.DatevEoNr + @"'," +
+                @"'AblageBereich': 'Mandanten','AblageNummer': " + JsonConvert.ToString(currentClient.DatevEoNr, '\'') + @"," +
                 @"'AblageOrdner': " + JsonConvert.ToString(folder, '\'') + @"," +
                 @"'AblageRegister': " + JsonConvert.ToString(djsn.register.name, '\'') + @"," +
                 @"'Beschreibung': " + JsonConvert.ToString(fi.Name, '\'') + @"," +
-                @"'Bearbeiter': '" + currentClient.DatevUserLoginName + @"'," +
+                @"'Bearbeiter': " + JsonConvert.ToString(currentClient.DatevUserLoginName, '\'') + @"," +
                 @"'Dokumentklasse': 'Dokument'," +
                 @"'Status': 'erledigt'," +
                 @"'DateiListe': [{" +

@@ -13,7 +13,7 @@ namespace DatevDocumentManagement.DtvApiManagement
        public DtvHttp(string server, string userToken)
        {
            ServicePointManager.ServerCertificateValidationCallback +=
-               (sender, certificate, chain, sslPolicyErrors) => true;
+               (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
            Server = server;
            UserToken = userToken;
        }

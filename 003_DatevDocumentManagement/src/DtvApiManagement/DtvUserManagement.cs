@@ -7,9 +7,9 @@ namespace DatevDocumentManagement.DtvApiManagement
 {
     public class DtvUserManagement
     {
-        private static DtvHttp Http { get; set; }
+        private DtvHttp Http { get; set; }
         
-        private static string GetUsersUrl = "<DatevServer>/datev/api/iam/v1/Users";
+        private string GetUsersUrl = "<DatevServer>/datev/api/iam/v1/Users";
 
         public DtvUserManagement(DtvHttp dtvHttp)
         {
