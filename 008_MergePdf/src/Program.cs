@@ -36,8 +36,8 @@ namespace MergePdf
                     final = args [i];
                 }
             }
-            // With no arguments, final stays empty when saved.
-            singlePdf.Save(final);
+            // Without an input page (no arguments, or only the output path) nothing is saved.
+            if (singlePdf.PageCount > 0) { singlePdf.Save(final); }
         }
     }
 }
