@@ -36,11 +36,11 @@ namespace BelvaTo
                     byte[] buffer = new byte[4];
                     int messageLength = accessor.ReadInt32(4);
 
-                    var actMessageLength = memoryMessage.Length;
+                    var actMessageLength = Encoding.UTF8.GetByteCount(memoryMessage);
                     var byteMessage = new byte[actMessageLength];
-                    if (messageLength < memoryMessage.Length)
+                    if (messageLength < actMessageLength)
                         return;
-                    Encoding.ASCII.GetBytes(memoryMessage, 0, memoryMessage.Length, byteMessage, 0);
+                    Encoding.UTF8.GetBytes(memoryMessage, 0, memoryMessage.Length, byteMessage, 0);
 
                     accessor.Write(0, actMessageLength);
                     accessor.WriteArray(8, byteMessage, 0, actMessageLength);

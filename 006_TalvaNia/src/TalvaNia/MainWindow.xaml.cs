@@ -55,6 +55,7 @@ namespace TalvaNia
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+                this.Close();
             }
         }
 
