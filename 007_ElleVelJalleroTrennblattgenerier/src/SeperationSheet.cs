@@ -40,13 +40,13 @@ namespace ElleVel.JalleroTrennblattgenerierung
             this.digitalizer = digitalizer;
             this.mail = mail;
             // The date is fixed when the object is built and uses the current culture's short date
-            // format; the same string becomes the PDF creation date.
+            // format; the PDF creation date takes the same day in the PDF date format.
             this.date = DateTime.Today.ToShortDateString();
             this.autoprocessing = autoprocessing;
 
             document = PdfDocument.CreateNew(null);
             document.Author = digitalizer;
-            document.CreationDate = date;
+            document.CreationDate = DateTime.Today.ToString("'D:'yyyyMMdd");
             document.Title = "Trennblatt für Mandant " + this.client;
         }
 
@@ -199,6 +199,8 @@ namespace ElleVel.JalleroTrennblattgenerierung
                 // (439.2, 619.2), so the code sits at the right edge beside the detail lines.
                 pdfImage.Matrix = new FS_MATRIX(120, 0, 0, 120, 439.2f, 619.2f);
                 AP.PageObjects.Add(pdfImage);
+                img.Dispose();
+                barcodeBitmap.Dispose();
             }
 
 

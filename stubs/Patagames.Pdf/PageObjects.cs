@@ -1,4 +1,5 @@
 // Stand-in for the PDF engine's page objects (text, filled paths, images), written as PDF content operators.
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -149,7 +150,7 @@ namespace Patagames.Pdf.Net
     }
 
     /// <summary>A bitmap to draw on (Image) that becomes a PDF image.</summary>
-    public class PdfBitmap
+    public class PdfBitmap : IDisposable
     {
         /// <summary>A width x height bitmap, with an alpha channel if alpha is true; white unless clear is true.</summary>
         public PdfBitmap(int width, int height, bool alpha, bool clear)
@@ -165,6 +166,11 @@ namespace Patagames.Pdf.Net
         }
 
         public Bitmap Image { get; }
+
+        public void Dispose()
+        {
+            Image.Dispose();
+        }
     }
 
     public class PdfImageObject : PdfPageObject

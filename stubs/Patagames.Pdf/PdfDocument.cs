@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.Text;
 using Patagames.Pdf.Enums;
 using Patagames.Pdf.Net.BaseClasses;
@@ -63,10 +62,10 @@ namespace Patagames.Pdf.Net
             set => Doc.Info.Title = value;
         }
 
-        /// <summary>The creation date, given as a date string of the current culture.</summary>
+        /// <summary>The creation date, given as a PDF date string (D:YYYYMMDD...), kept as it is.</summary>
         public string CreationDate
         {
-            set => Doc.Info.CreationDate = DateTime.Parse(value, CultureInfo.CurrentCulture);
+            set => Doc.Info.Elements.SetString("/CreationDate", value);
         }
 
         /// <summary>Writes the whole document to path; version 0 keeps the PDF version, e.g. 17 sets 1.7.</summary>
