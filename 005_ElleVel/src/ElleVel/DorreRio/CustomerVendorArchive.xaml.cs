@@ -20,10 +20,10 @@ namespace ElleVel.DorreRio
     public partial class CustomerVendorArchive : Window
     {
         /// <summary>
-        /// Static fields, so a newer window overwrites them for all instances.
+        /// Per window, so a second window does not overwrite the first one's messenger.
         /// </summary>
-        internal static LoadFilesAndFolders LFAF;
-        internal static WinMessaging WinMessaging;
+        internal LoadFilesAndFolders LFAF;
+        internal WinMessaging WinMessaging;
         private List<Page> DocumentPages { get; set; }
         private JalleroListItem CurrentSelectedItem;
         private List<JalleroListItem> ArchiveListItems { get; set; }
@@ -54,6 +54,7 @@ namespace ElleVel.DorreRio
 
         private void LoadDocument()
         {
+            this.DocumentPages.Clear();
             if (this.pdfViewerPrimary.Document != null)
             {
                 foreach (PdfPage page in this.pdfViewerPrimary.Document.Pages)
@@ -110,7 +111,7 @@ namespace ElleVel.DorreRio
             
             // Unlike ReceiptManager, the type and extension checks here ignore case, and only
             // ".pdf" opens in the preview.
-            if (selecedItem.ItemType.Equals("File", StringComparison.OrdinalIgnoreCase))
+            if (selecedItem != null && selecedItem.ItemType.Equals("File", StringComparison.OrdinalIgnoreCase))
             {
                 // Remembered for the send and open buttons. It only changes when a file is
                 // selected, so folders keep the previous file.

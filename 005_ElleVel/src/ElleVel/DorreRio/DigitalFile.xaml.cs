@@ -91,8 +91,8 @@ namespace ElleVel.DorreRio
                 var cityLength = 38;
                 var streetLength = 33;
                 // The client RAM file sits in a sibling folder, found by replacing the client
-                // number segment (SeparationSheetArgs[0]) of the client root with "a_fms".
-                var path = Path.Combine(ClientRoot.Replace(SeparationSheetArgs[0], "a_fms"), "adnxlist1.ram");
+                // number segment (the last one) of the client root with "a_fms".
+                var path = Path.Combine(ClientRoot.Substring(0, ClientRoot.LastIndexOf(@"\")), "a_fms", "adnxlist1.ram");
                 
                 if (File.Exists(path))
                 {
@@ -138,7 +138,7 @@ namespace ElleVel.DorreRio
             }
             catch (Exception ex) 
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -370,7 +370,7 @@ namespace ElleVel.DorreRio
         {
             if (!RightMouseButtonClicked && CurrentSelectedItem != null)
             {
-                if (!e.Data.GetDataPresent(typeof(JalleroListItem)) || sender == e.Source)
+                if (e.Data.GetDataPresent(typeof(JalleroListItem)) || sender == e.Source)
                 {
                     e.Effects = DragDropEffects.Move;
                     e.Handled = true;
@@ -432,14 +432,13 @@ namespace ElleVel.DorreRio
                         droppedItem = e.Data.GetData(typeof(JalleroListItem)) as JalleroListItem;
                         if (!RightMouseButtonClicked && CurrentSelectedItem != null)
                         {
-                            // With several items selected, every selected item is moved and only
-                            // the last result decides retVal. A tree reload therefore depends on
-                            // the last item only.
+                            // With several items selected, every selected item is moved, and any
+                            // one moved sets retVal, so the tree reloads.
                             if (SelectedListItems != null && SelectedListItems.Count > 1)
                             {
                                 foreach(JalleroListItem selectedItem in SelectedListItems)
                                 {
-                                    retVal = HandleDroppedFiles(treeViewItem, selectedItem, false);
+                                    retVal = HandleDroppedFiles(treeViewItem, selectedItem, false) || retVal;
                                 }
                             }
                             else
@@ -459,7 +458,7 @@ namespace ElleVel.DorreRio
                                 droppedItem.ItemSourcePath = f;
                                 droppedItem.ItemType = "File";
                                 droppedItem.ItemName = Path.GetFileName(f);
-                                retVal = HandleDroppedFiles(treeViewItem, droppedItem, true);
+                                retVal = HandleDroppedFiles(treeViewItem, droppedItem, true) || retVal;
                             }
                         }
                     }
@@ -483,7 +482,7 @@ namespace ElleVel.DorreRio
                             droppedItem.ItemSourcePath = path;
                             droppedItem.ItemType = "File";
                             droppedItem.ItemName = name;
-                            retVal = HandleDroppedFiles(treeViewItem, droppedItem, true);
+                            retVal = HandleDroppedFiles(treeViewItem, droppedItem, true) || retVal;
                             File.Delete(path);
                         }
                     }
@@ -752,8 +751,8 @@ namespace ElleVel.DorreRio
                             {
                                 // When another client was chosen, the client root inside the
                                 // destination is swapped for the same root with that client's
-                                // number in place of SeparationSheetArgs[0].
-                                string newClient = ClientRoot.Replace(SeparationSheetArgs[0], item.ItemNewClientNo);
+                                // number in place of its last segment.
+                                string newClient = Path.Combine(ClientRoot.Substring(0, ClientRoot.LastIndexOf(@"\")), item.ItemNewClientNo);
                                 string destinationPath = item.ItemDestinationPath.Replace(ClientRoot, newClient);
                                 item.ItemDestinationPath = destinationPath;
                             }
@@ -811,7 +810,7 @@ namespace ElleVel.DorreRio
             var originalSource = e.OriginalSource as UIElement;
             // The row is updated directly in its realised container so that the new number and
             // name show immediately.
-            var dataGridRow = (DataGridRow)InboxGrid.ItemContainerGenerator.ContainerFromIndex(InboxGrid.SelectedIndex);
+            var dataGridRow = (DataGridRow)InboxGrid.ItemContainerGenerator.ContainerFromItem(selectedItem);
             var clientTextBox = FindChild<TextBox>(dataGridRow, "ClientNo");
             clientTextBox.Text = selectedItem.ItemNewClientNo;
             clientTextBox.Foreground = selectedItem.ItemNewClientNameForeground;
@@ -861,9 +860,9 @@ namespace ElleVel.DorreRio
                     {
                         droppedItem.ItemDestinationPath = alItemFather;
                     }
-                    // Dropping an item onto the folder it already lives in (or any folder whose
-                    // path is a substring of its own) is treated as a no-op and reports no change.
-                    if (droppedItem.ItemSourcePath.Contains(droppedItem.ItemDestinationPath))
+                    // Dropping an item onto the folder it already lives in is treated as a no-op
+                    // and reports no change.
+                    if (Path.GetDirectoryName(droppedItem.ItemSourcePath).TrimEnd('\\').Equals(droppedItem.ItemDestinationPath.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
                     {
                         return false;
                     }
@@ -958,6 +957,7 @@ namespace ElleVel.DorreRio
                     catch (IOException ex)
                     {
                         MessageBox.Show(ex.Message);
+                        return false;
                     }
                     
                 }
@@ -971,8 +971,8 @@ namespace ElleVel.DorreRio
                     {
                         // When a move fails with an IOException, the host is notified with message
                         // 100, all messaging is dropped for the rest of the session, and after 500
-                        // ms the move is retried once. A second failure propagates to the outer
-                        // catch and is reported as a failed move.
+                        // ms the move is retried once. A second failure, or a failure without
+                        // messaging, propagates to the outer catch and is reported as a failed move.
                         if (WinMessaging != null)
                         {
                             WinMessaging.SendMessage(100);
@@ -980,6 +980,10 @@ namespace ElleVel.DorreRio
                             LFAF.Messaging = null;
                             System.Threading.Thread.Sleep(500);
                             File.Move(droppedItem.ItemSourcePath, path);
+                        }
+                        else
+                        {
+                            throw;
                         }
                     }
                 }
@@ -1062,7 +1066,7 @@ namespace ElleVel.DorreRio
                     }
                     else
                     {
-                        if (pdfViewerThumbnails.Document != null || pdfViewerPrimary != null)
+                        if (pdfViewerThumbnails.Document != null || pdfViewerPrimary.Document != null)
                         {
                             pdfViewerThumbnails.CloseDocument();
                             pdfViewerPrimary.CloseDocument();

@@ -358,8 +358,8 @@ namespace ElleVel.DorreRio
 
                     sortIndex = 0;
 
-                    // Global inbox (A_Scan)
-                    dir = ClientRoot.Replace(Client, "A_Scan");
+                    // Global inbox (A_Scan), beside the client root in the folder holding all clients
+                    dir = Path.Combine(ClientRoot.Substring(0, ClientRoot.LastIndexOf(@"\")), "A_Scan");
 
                     InboxDirectories.Add(new JalleroListItem(ItemDestinationShortcuts)
                     {
@@ -441,6 +441,11 @@ namespace ElleVel.DorreRio
                     ArchiveListItems.Add(GetNode(rootDir, "Root Folder", true));
                 }
 
+                // Afterwards the first root is the current client again, for the window and later
+                // lookups.
+                ClientRoot = RootDirectories[0].TrimEnd('\\');
+                Client = ClientRoot.Substring(ClientRoot.LastIndexOf(@"\") + 1);
+
                 if (StartWindow.Equals("D.H.D."))
                 {
                     AddMustHaveFolders();
@@ -508,12 +513,12 @@ namespace ElleVel.DorreRio
             }
             else
             {
-                RootDirectories = o.TryGetValue("rootDir", out val) ? val.ToString().Split(';') : null;
+                RootDirectories = o.TryGetValue("rootDir", out val) ? val.ToString().Split(';') : new string[] { @"h:\fib\" + Client };
             }
             PrivateInbox = o.TryGetValue("privateInbox", out val) ? val.ToString() : @"c:\scan";
             // A local inbox defaults to c:\scan only when the private inbox is set to some other
             // path. That keeps the same folder from being listed twice.
-            LocalInbox = o.TryGetValue("localInbox", out val) ? val.ToString() : !(String.IsNullOrEmpty(PrivateInbox) || PrivateInbox.Contains(@"c:\scan")) ? @"c:\\scan" : null;
+            LocalInbox = o.TryGetValue("localInbox", out val) ? val.ToString() : !(String.IsNullOrEmpty(PrivateInbox) || PrivateInbox.Contains(@"c:\scan")) ? @"c:\scan" : null;
             Supervisor = o.TryGetValue("betreuer", out val) ? val.ToString() : "";
             SupervisorMail = o.TryGetValue("betreuermail", out val) ? val.ToString() : "";
             StartWindow = o.TryGetValue("startPrg", out val) ? val.ToString() : null;
