@@ -10,11 +10,11 @@ namespace DeleteRegistry
             RegistryKey rkLocal = Registry.CurrentUser.OpenSubKey(@"Software\Quataza", true);
             if (rkLocal == null)
                 return;
-            string[] subkeyNames = rkLocal.GetValueNames();
-            foreach (string subName in subkeyNames)
+            string[] valueNames = rkLocal.GetValueNames();
+            foreach (string valueName in valueNames)
             {
-                RegistryKey subKey = rkLocal.OpenSubKey(subName);
-                rkLocal.DeleteValue(subName);
+                RegistryKey subKey = rkLocal.OpenSubKey(valueName);
+                rkLocal.DeleteValue(valueName);
             }
         }
 

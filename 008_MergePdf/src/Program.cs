@@ -28,7 +28,7 @@ namespace MergePdf
                         // Get the page from the external document...
                         PdfPage page = pdf.Pages [idx];
                         // ...and add it to the output document.
-                        _ = singlePdf.AddPage (page);
+                        singlePdf.AddPage (page);
                     }
                 }
                 // The last argument becomes the output path.
