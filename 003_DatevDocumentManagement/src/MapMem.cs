@@ -23,14 +23,9 @@ namespace DatevDocumentManagement
             {
                 using (var accr = mmf.CreateViewAccessor())
                 {
-                    byte[] memory = new byte[4];
-
-                    // This read fills a buffer that is discarded right after; the length is taken
-                    // from the ReadInt32 call below.
-                    accr.ReadArray(sizeof(Int32) * 0, memory, 0, sizeof(Int32));
                     var lastByteCount = accr.ReadInt32(sizeof(Int32) * 0);
 
-                    memory = new byte[lastByteCount];
+                    byte[] memory = new byte[lastByteCount];
                     // Payload begins after eight header bytes: slot 0 holds the payload length and
                     // slot 1 holds the capacity.
                     accr.ReadArray(sizeof(Int64), memory, 0, lastByteCount); //ReadArray(Int64 Position, T[] Array, Int32 Offset, Int32 Count)
@@ -49,8 +44,6 @@ namespace DatevDocumentManagement
             {
                 using (var accr = mmf.CreateViewAccessor())
                 {
-                    byte[] memory = new byte[4];
-
                     var currentSize = accr.ReadInt32(sizeof(Int32) * 1);
                     // The byte count equals the character count only because ASCII encodes one
                     // byte per character.

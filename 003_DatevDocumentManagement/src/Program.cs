@@ -14,7 +14,7 @@ namespace DatevDocumentManagement
 {
     public class Program
     {
-        #region Private VariablesDatevDocumentManagement
+        #region Private Variables
 
         private static readonly Logger Logger = LogManager.GetLogger("TransferToDatev");
         private static readonly Logger DebugLogger = LogManager.GetLogger("TransferToDatevDebug");
@@ -22,11 +22,6 @@ namespace DatevDocumentManagement
         internal static List<string> FileExtensions = new List<string>();
         internal static List<string> FileExtensionsArchive = new List<string>() { ".pdf", ".pdfa", ".doc", ".docx", ".ppt", ".pptx", ".bmp", ".jpg", ".jpeg", ".png", ".rtf" };
         internal static List<string> FileExtensionsComplete = new List<string>() { ".pdf", ".pdfa", ".doc", ".docx", ".ppt", ".pptx", ".bmp", ".jpg", ".jpeg", ".png", ".xls", ".xlsx", ".xlsm", ".xlsxm", ".xml", ".msg", ".rtf" };
-
-        /// <summary>
-        /// Exit code 11 marks success; 77, 88, 99 and 0 mark the failure paths set in Main.
-        /// </summary>
-        private const int SUCCESS = 11;
 
         internal static bool Posterror = false;
         internal static List<PostFile> PostFileError;
@@ -138,9 +133,9 @@ namespace DatevDocumentManagement
                                 var folderRegister = GetDtvFolderRegister(currentFolder);
 
                                 if (ProcessFile(currentFolder, folderRegister, CurrentClient.FileName))
-                                { SetExitCode(SUCCESS); }
+                                { SetExitCode(ProgramExitCodes.TransferSuccessfull); }
                                 else
-                                { SetExitCode(99); }
+                                { SetExitCode(ProgramExitCodes.PostError); }
                             }
                             else if (CurrentClient.TransferTyp.Equals("Folder") ||
                                        CurrentClient.SyncFolder.Count > 0)
@@ -161,12 +156,12 @@ namespace DatevDocumentManagement
                                         GetDirectoriesAndFiles(Path.Combine(CurrentClient.ClientRoot, folder.Name));
                                     }
                                 }
-                                SetExitCode(SUCCESS);
+                                SetExitCode(ProgramExitCodes.TransferSuccessfull);
                             }
                             else
                             {
                                 Logger.Error("Transfertyp wurde wohl falsch gesetzt.");
-                                SetExitCode(0);
+                                SetExitCode(ProgramExitCodes.OtherError);
                             }
                             bool success = true;
                             // Files that failed on their first attempt are retried here with their
@@ -176,26 +171,26 @@ namespace DatevDocumentManagement
                             while (PostFileError.Count > 0)
                             {
                                 TryPostFile(PostFileError[0], out success, PostFileError[0].Year);
-                                if (success && CurrentClient.TransferTyp.Equals("File")) { SetExitCode(SUCCESS); }
+                                if (success && CurrentClient.TransferTyp.Equals("File")) { SetExitCode(ProgramExitCodes.TransferSuccessfull); }
                             }
                         }
                         else
                         {
                             Logger.Error(CurrentClient.Client + ": 77 Der Datev EO Mandant konnte nicht ermittelt werden!");
-                            SetExitCode(77);
+                            SetExitCode(ProgramExitCodes.ClientCouldNotBeDetermined);
                         }
                     }
                     else
                     {
                         Logger.Error(CurrentClient.Client + ": 77 Der Dud Mandant konnte nicht ermittelt werden!");
-                        SetExitCode(77);
+                        SetExitCode(ProgramExitCodes.ClientCouldNotBeDetermined);
                     }
                 }
                 else
                 {
                     if (dirName.Equals("0")) { Logger.Error("88 0er Mandant darf nicht übertragen werden!"); }
                     else { Logger.Error("88 Die Mandanteninformationen konnten nicht gelesen werden."); }
-                    SetExitCode(88);
+                    SetExitCode(ProgramExitCodes.DataCouldNotBeRead);
                 }
             }
             catch (Exception ex)
@@ -203,14 +198,14 @@ namespace DatevDocumentManagement
                 Logger.Debug("Message: " + ex.Message);
                 Logger.Debug($"Data: {ex.Data}");
                 Logger.Debug("Stack: " + ex.StackTrace);
-                SetExitCode(0);
+                SetExitCode(ProgramExitCodes.OtherError);
             }
 
             // Any file that finally failed overrides the earlier exit code with 99, including
             // success.
             if (Posterror)
             {
-                SetExitCode(99);
+                SetExitCode(ProgramExitCodes.PostError);
             }
 
             var stop = DateTime.Now;
@@ -219,9 +214,9 @@ namespace DatevDocumentManagement
         }
         #endregion
 
-        internal static void SetExitCode(int exitCode)
+        internal static void SetExitCode(ProgramExitCodes exitCode)
         {
-            Environment.ExitCode = exitCode;
+            Environment.ExitCode = (int)exitCode;
         }
 
         #region Processing methods
@@ -248,7 +243,6 @@ namespace DatevDocumentManagement
             UnescapedJsonString = jsonValues.Replace("\\\"", "\"").Replace("\\", "\\\\");
             // The user token is masked before logging.
             DebugLogger.Debug(Regex.Replace(UnescapedJsonString, "(\"DatevUserToken\"\\s*:\\s*\")[^\"]*", "$1***"));
-            CurrentClient = new CurClient();
             CurrentClient = JsonConvert.DeserializeObject<CurClient>(UnescapedJsonString);
         }
 
@@ -360,8 +354,6 @@ namespace DatevDocumentManagement
             string newFileName = string.Empty;
             var filename = Path.GetFileNameWithoutExtension(file);
             var dirname = Path.GetDirectoryName(file);
-            // docYear is computed but never used; the rules below use CurrentYear.
-            var docYear = !string.IsNullOrEmpty(CurrentYear) && !CurrentYear.Equals("0") ? CurrentYear : fileInfo.LastWriteTime.Year.ToString();
 
             try
             {
