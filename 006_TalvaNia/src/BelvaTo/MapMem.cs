@@ -2,7 +2,6 @@ namespace BelvaTo
 {
     using System;
     using System.IO.MemoryMappedFiles;
-    using System.Runtime.InteropServices;
     using System.Text;
 
 
@@ -16,8 +15,6 @@ namespace BelvaTo
             {
                 using (MemoryMappedViewAccessor accessor = mappedFile.CreateViewAccessor())
                 {
-                    byte[] buffer = new byte[4];
-                    accessor.ReadArray(0, buffer, 0, (int)Marshal.SizeOf(typeof(int)));
                     var post = accessor.ReadInt32(0);
 
                     byte[] buffer2 = new byte[post];
@@ -33,7 +30,6 @@ namespace BelvaTo
             {
                 using (MemoryMappedViewAccessor accessor = mappedFile.CreateViewAccessor())
                 {
-                    byte[] buffer = new byte[4];
                     int messageLength = accessor.ReadInt32(4);
 
                     var actMessageLength = Encoding.UTF8.GetByteCount(memoryMessage);

@@ -13,7 +13,6 @@ namespace TalvaNia
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             MainWindow mainWindow = new MainWindow(e.Args);
-            return;
         }
     }
 }

@@ -71,7 +71,7 @@ namespace TalvaNia
             WindowInteropHelper InteropThis = new WindowInteropHelper(thisWin);
             ThisWinId = InteropThis.Handle.ToInt32();
 
-            int res3 = PostMessage(GarreTraId, MsgId, 0, ThisWinId);
+            PostMessage(GarreTraId, MsgId, 0, ThisWinId);
         }
 
 
@@ -146,7 +146,7 @@ namespace TalvaNia
                     {
                         int _searchval = strMC.IndexOf(".exe") + 5;
                         process.StartInfo.FileName = strMC.Substring(0, _searchval);
-                        process.StartInfo.Arguments = tbCommand.Substring(_searchval) ?? "";
+                        process.StartInfo.Arguments = tbCommand.Substring(_searchval);
                         process.Start();
                     }
                     this.Close();
