@@ -106,21 +106,21 @@ namespace ElleVel.DorreRio
         {
             this.GridPdf.Visibility = System.Windows.Visibility.Hidden;
             
-            var TreeView = (TreeView)sender;
-            var selecedItem = (JalleroListItem)TreeView.SelectedItem;
+            var treeView = (TreeView)sender;
+            var selectedItem = (JalleroListItem)treeView.SelectedItem;
             
             // Unlike ReceiptManager, the type and extension checks here ignore case, and only
             // ".pdf" opens in the preview.
-            if (selecedItem != null && selecedItem.ItemType.Equals("File", StringComparison.OrdinalIgnoreCase))
+            if (selectedItem != null && selectedItem.ItemType.Equals("File", StringComparison.OrdinalIgnoreCase))
             {
                 // Remembered for the send and open buttons. It only changes when a file is
                 // selected, so folders keep the previous file.
-                this.CurrentSelectedItem = selecedItem;
-                if (selecedItem.ItemName.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
+                this.CurrentSelectedItem = selectedItem;
+                if (selectedItem.ItemName.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
                 {
                     this.GridPdf.Visibility = System.Windows.Visibility.Visible;
-                    this.pdfViewerThumbnails.LoadDocument(selecedItem.ItemSourcePath, null);
-                    this.pdfViewerPrimary.LoadDocument(selecedItem.ItemSourcePath, null);
+                    this.pdfViewerThumbnails.LoadDocument(selectedItem.ItemSourcePath, null);
+                    this.pdfViewerPrimary.LoadDocument(selectedItem.ItemSourcePath, null);
                 }
             }
         }
@@ -131,15 +131,15 @@ namespace ElleVel.DorreRio
         /// </summary>
         private void ArchivTreeViewer_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var TreeView = (TreeView)sender;
-            var selecedItem = (JalleroListItem)TreeView.SelectedItem;
+            var treeView = (TreeView)sender;
+            var selectedItem = (JalleroListItem)treeView.SelectedItem;
             // Every file except names ending in "arx" is passed to the shell, including PDFs. The
             // null check covers a double-click with nothing selected.
-            if (selecedItem != null && selecedItem.ItemType.Equals("File", StringComparison.OrdinalIgnoreCase) && !selecedItem.ItemName.EndsWith("arx", StringComparison.OrdinalIgnoreCase))
+            if (selectedItem != null && selectedItem.ItemType.Equals("File", StringComparison.OrdinalIgnoreCase) && !selectedItem.ItemName.EndsWith("arx", StringComparison.OrdinalIgnoreCase))
             {
                 using (Process externalProcess = new Process())
                 {
-                    externalProcess.StartInfo.FileName = selecedItem.ItemSourcePath;
+                    externalProcess.StartInfo.FileName = selectedItem.ItemSourcePath;
                     externalProcess.StartInfo.CreateNoWindow = true;
                     externalProcess.Start();
                 }
@@ -154,19 +154,19 @@ namespace ElleVel.DorreRio
             // Handle von diesem Window als String an BaseFunctions senden
             Window _this = Window.GetWindow(this);
             WindowInteropHelper helper = new WindowInteropHelper(_this);
-            IntPtr Handle = helper.Handle;
+            IntPtr handle = helper.Handle;
             // The handle is written to shared memory as a decimal string before message 98
             // announces the window, so the companion can read it first.
-            LFAF.MappedMem.WriteMappedMemory(Handle.ToString());
-            WinMessaging.SetThisWinID(Handle.ToInt32());
+            LFAF.MappedMem.WriteMappedMemory(handle.ToString());
+            WinMessaging.SetThisWinID(handle.ToInt32());
 
             // JalleroMessageService Name des neuen Fensters senden
-            WinMessaging.SendMessage(98);
+            WinMessaging.SendMessage((int)Parameter.WindowLoaded);
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            WinMessaging.SendMessage(99);
+            WinMessaging.SendMessage((int)Parameter.WindowClosed);
         }
 
         protected override void OnSourceInitialized(EventArgs e)
@@ -181,14 +181,12 @@ namespace ElleVel.DorreRio
             // Überprüfung, ob Message für BaseForm
             if (msg == LFAF.Messaging.MsgId)
             {
-                int P = wParam.ToInt32();
+                int messageValue = wParam.ToInt32();
 
                 // Visualisierung der Datei, die mit dem Viewer vom BK angestartet wurde
-                if (P.Equals(27))
+                if (messageValue.Equals((int)Parameter.MandantRestart))
                 {
-                    var curClient = string.Empty;
-                    // An empty client string is passed in.
-                    LFAF.GetMemoryJsonValues(curClient);
+                    LFAF.GetMemoryJsonValues(string.Empty);
 
                     // neue Items Akte Datei
                     this.ArchivTreeViewer.ItemsSource = LFAF.LoadArchiveFilesAndDirectories(null);
@@ -197,7 +195,7 @@ namespace ElleVel.DorreRio
                 }
 
                 // Fenster schließen
-                else if (P.Equals(99))
+                else if (messageValue.Equals((int)Parameter.WindowClosed))
                 {
                     // Message 99 closes the window, which in turn sends 99 from Window_Closing.
                     this.Close();
@@ -205,7 +203,7 @@ namespace ElleVel.DorreRio
 
                 // Every message with this ID, including 27 and 99, is still passed to ProceedParam
                 // after the local handling.
-                LFAF.Messaging.ProceedParam(P);
+                LFAF.Messaging.ProceedParam(messageValue);
             }
 
             return IntPtr.Zero;
@@ -230,14 +228,14 @@ namespace ElleVel.DorreRio
 
         private void miOpenPdf_Click(object sender, RoutedEventArgs e)
         {
-            var selecedItem = this.CurrentSelectedItem;
+            var selectedItem = this.CurrentSelectedItem;
             // Uses the same rule as the double-click handler, so ".arx" files are never opened
             // externally.
-            if (selecedItem != null && selecedItem.ItemType.Equals("File", StringComparison.OrdinalIgnoreCase) && !selecedItem.ItemName.EndsWith("arx", StringComparison.OrdinalIgnoreCase))
+            if (selectedItem != null && selectedItem.ItemType.Equals("File", StringComparison.OrdinalIgnoreCase) && !selectedItem.ItemName.EndsWith("arx", StringComparison.OrdinalIgnoreCase))
             {
                 using (Process externalProcess = new Process())
                 {
-                    externalProcess.StartInfo.FileName = selecedItem.ItemSourcePath;
+                    externalProcess.StartInfo.FileName = selectedItem.ItemSourcePath;
                     externalProcess.StartInfo.CreateNoWindow = true;
                     externalProcess.Start();
                 }

@@ -49,7 +49,7 @@ namespace ElleVel.DorreRio
             try
             {
                 Logging.InitalizeLogging();
-                Logging.JalleroLogTarget.FileName = Path.Combine("DorreRio.log");
+                Logging.JalleroLogTarget.FileName = "DorreRio.log";
                 LFAF = lfaf;
                 WinMessaging = messaging;
                 FileExtensions = extensions;
@@ -153,7 +153,7 @@ namespace ElleVel.DorreRio
                 var identifier = interopHelper.Handle;
                 LFAF.MappedMem.WriteMappedMemory(identifier.ToString());
                 WinMessaging.SetThisWinID(identifier.ToInt32());
-                WinMessaging.SendMessage(98);
+                WinMessaging.SendMessage((int)Parameter.WindowLoaded);
             }
             Version? version = Assembly.GetExecutingAssembly().GetName().Version;
             DigitalFileWindow.Title = string.Format("D.H.D. Digitale Akte (Version: {0}.{1}.{2}.{3})", version.Major, version.Minor, version.Build, version.Revision);
@@ -172,7 +172,7 @@ namespace ElleVel.DorreRio
         {
             // The wheel handler is registered with handledEventsToo, because the TreeView marks
             // wheel events handled and the outer ScrollViewer would otherwise never scroll.
-            ArchivTreeViewer.AddHandler(MouseWheelEvent, new RoutedEventHandler(MyMouseWheelH), true);
+            ArchivTreeViewer.AddHandler(MouseWheelEvent, new RoutedEventHandler(ArchivTreeViewer_MouseWheel), true);
         }
 
         /// <summary>
@@ -198,18 +198,17 @@ namespace ElleVel.DorreRio
                 var messageValue = wParam.ToInt32();
                 // Message 27 reloads the shared-memory values and rebuilds the tree. 199 is
                 // answered with 200, and 99 closes the window.
-                if (messageValue.Equals(27))
+                if (messageValue.Equals((int)Parameter.MandantRestart))
                 {
-                    string msg2 = string.Empty;
-                    LFAF.GetMemoryJsonValues(msg2);
+                    LFAF.GetMemoryJsonValues(string.Empty);
                     DigitaleAkteChanged = false;
                     ReloadTreeView(null);
                 }
-                else if (messageValue.Equals(199))
+                else if (messageValue.Equals((int)Parameter.AreUStillAlive))
                 {
-                    WinMessaging.SendMessage(200);
+                    WinMessaging.SendMessage((int)Parameter.StillAlive);
                 }
-                else if (messageValue.Equals(99))
+                else if (messageValue.Equals((int)Parameter.WindowClosed))
                 {
                     Close();
                 }
@@ -218,7 +217,7 @@ namespace ElleVel.DorreRio
             return IntPtr.Zero;
         }
 
-        private void MyMouseWheelH(object sender, RoutedEventArgs e)
+        private void ArchivTreeViewer_MouseWheel(object sender, RoutedEventArgs e)
         {
             MouseWheelEventArgs eargs = (MouseWheelEventArgs)e;
             // takes the value of currently used MouseWheel
@@ -236,7 +235,7 @@ namespace ElleVel.DorreRio
             // messaging dropped, when a move fails.
             if (WinMessaging != null)
             {
-                WinMessaging.SendMessage(100);
+                WinMessaging.SendMessage((int)Parameter.WindowClosedWithChanges);
             }
         }
 
@@ -319,7 +318,7 @@ namespace ElleVel.DorreRio
                 if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)
                 {
                     TreeView treeView = sender as TreeView;
-                    TreeViewItem? treeViewItem = FindAnchestor<TreeViewItem>((DependencyObject)e.OriginalSource);
+                    TreeViewItem? treeViewItem = FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource);
 
                     if (treeView == null || treeViewItem == null)
                         return;
@@ -333,7 +332,7 @@ namespace ElleVel.DorreRio
                 }
             }
         }
-        private static T? FindAnchestor<T>(DependencyObject current)
+        private static T? FindAncestor<T>(DependencyObject current)
             where T : DependencyObject
         {
             do
@@ -381,7 +380,7 @@ namespace ElleVel.DorreRio
                     e.Handled = true;
                 }
 
-                TreeViewItem? treeViewItem = FindAnchestor<TreeViewItem>((DependencyObject)e.OriginalSource);
+                TreeViewItem? treeViewItem = FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource);
                 // When hovering over a folder, it is highlighted and expanded if it has children,
                 // so the user can drill into subfolders while dragging.
                 if (treeViewItem != null)
@@ -406,7 +405,7 @@ namespace ElleVel.DorreRio
         /// </summary>
         private void ArchivTreeViewer_DragLeave(object sender, DragEventArgs e)
         {
-            TreeViewItem? treeViewItem = FindAnchestor<TreeViewItem>((DependencyObject)e.OriginalSource);
+            TreeViewItem? treeViewItem = FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource);
             if (treeViewItem != null)
             {
                 JalleroListItem alItem = treeViewItem.Header as JalleroListItem;
@@ -424,7 +423,7 @@ namespace ElleVel.DorreRio
             bool retVal = false;
             try
             {
-                TreeViewItem? treeViewItem = FindAnchestor<TreeViewItem>((DependencyObject)e.OriginalSource);
+                TreeViewItem? treeViewItem = FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource);
                 if (treeViewItem != null)
                 {
                     if (e.Data.GetDataPresent(typeof(JalleroListItem)))
@@ -487,7 +486,7 @@ namespace ElleVel.DorreRio
                         }
                     }
                     // Once set, the changed flag stays true. A later failed drop cannot reset it.
-                    DigitaleAkteChanged = DigitaleAkteChanged ? DigitaleAkteChanged : retVal;
+                    DigitaleAkteChanged = DigitaleAkteChanged || retVal;
                     if (retVal)
                     {
                         ReloadTreeView(null);
@@ -541,10 +540,10 @@ namespace ElleVel.DorreRio
             {
                 if (LFAF.Messaging != null)
                 {
-                    LFAF.Messaging.SendMessage(77);
+                    LFAF.Messaging.SendMessage((int)Parameter.ScanButtonClicked);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -585,13 +584,12 @@ namespace ElleVel.DorreRio
             List<JalleroListItem> root = ArchiveListItems;
             // This toggles the state. The first click collapses, because the tree starts out
             // expanded.
-            bool expand = ListIsExpanded ? false : true;
+            bool expand = !ListIsExpanded;
             if (root != null)
             {
                 for(int i = 0; i < root.Count; i++)
                 {
-                    JalleroListItem father = root[i];
-                    father = getChildren(father, expand);
+                    SetChildrenExpanded(root[i], expand);
                 }
             }
 
@@ -606,7 +604,7 @@ namespace ElleVel.DorreRio
         /// This recursively sets ItemIsExpanded on every descendant. The root nodes themselves are
         /// left unchanged.
         /// </summary>
-        private JalleroListItem getChildren(JalleroListItem father, bool expand)
+        private JalleroListItem SetChildrenExpanded(JalleroListItem father, bool expand)
         {
             List<JalleroListItem> children = father.Children;
 
@@ -614,7 +612,7 @@ namespace ElleVel.DorreRio
             {
                 foreach (JalleroListItem child in children)
                 {
-                    getChildren(child, expand);
+                    SetChildrenExpanded(child, expand);
                     child.ItemIsExpanded = expand;
                 }
             }
@@ -662,7 +660,7 @@ namespace ElleVel.DorreRio
         private void miDeleteDocuments_Click(object sender, RoutedEventArgs e)
         {
             MessageBoxResult result = MessageBox.Show("Wollen Sie die ausgewählte(n) Datei(en) wirklich löschen?", "Ausgewählte(n) Datei(en) wirklich löschen?", System.Windows.MessageBoxButton.YesNo);
-            StringBuilder unauthorizedMessageText = new StringBuilder(); ;
+            StringBuilder unauthorizedMessageText = new StringBuilder();
             if (result.Equals(MessageBoxResult.Yes))
             {                
                 List<JalleroListItem> inboxGridItems = InboxGrid.ItemsSource as List<JalleroListItem>;
@@ -697,7 +695,7 @@ namespace ElleVel.DorreRio
                         }
                             
                     }
-                    catch(Exception ex) 
+                    catch(Exception) 
                     {
                         unauthorizedMessageText.AppendLine($"- {selectedItem.ItemDisplayName};");
                     }
@@ -739,8 +737,7 @@ namespace ElleVel.DorreRio
                         if (item.ItemDestinationPath.Contains("****"))
                         {
                             string year = string.IsNullOrEmpty(item.ItemDestinationYear) ? DateTime.Now.Year.ToString() : item.ItemDestinationYear;
-                            string destinationPath = item.ItemDestinationPath.Replace("****", year);
-                            item.ItemDestinationPath = destinationPath;
+                            item.ItemDestinationPath = item.ItemDestinationPath.Replace("****", year);
                         }
 
                         // Rows whose client number could not be resolved are skipped entirely, and
@@ -753,8 +750,7 @@ namespace ElleVel.DorreRio
                                 // destination is swapped for the same root with that client's
                                 // number in place of its last segment.
                                 string newClient = Path.Combine(ClientRoot.Substring(0, ClientRoot.LastIndexOf(@"\")), item.ItemNewClientNo);
-                                string destinationPath = item.ItemDestinationPath.Replace(ClientRoot, newClient);
-                                item.ItemDestinationPath = destinationPath;
+                                item.ItemDestinationPath = item.ItemDestinationPath.Replace(ClientRoot, newClient);
                             }
                             HandleDroppedFiles(null, item, false, true);
                         }
@@ -770,10 +766,10 @@ namespace ElleVel.DorreRio
             {
                 if (LFAF.Messaging != null)
                 {
-                    LFAF.Messaging.SendMessage(88);
+                    LFAF.Messaging.SendMessage((int)Parameter.OpenArchive);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -785,7 +781,7 @@ namespace ElleVel.DorreRio
             LoadRamClients();
             SelectRamClient selectRamClient = new SelectRamClient(RamClients);
             selectRamClient.ShowDialog();
-            JalleroListItem selectedItem = new JalleroListItem(null);
+            JalleroListItem selectedItem;
             // This is called from the row button (item taken from its DataContext) or from F6 in
             // the grid (item taken from the selected row).
             if (sender is Button)
@@ -967,7 +963,7 @@ namespace ElleVel.DorreRio
                     {
                         File.Move(droppedItem.ItemSourcePath, path);
                     }
-                    catch (IOException ex)
+                    catch (IOException)
                     {
                         // When a move fails with an IOException, the host is notified with message
                         // 100, all messaging is dropped for the rest of the session, and after 500
@@ -975,7 +971,7 @@ namespace ElleVel.DorreRio
                         // messaging, propagates to the outer catch and is reported as a failed move.
                         if (WinMessaging != null)
                         {
-                            WinMessaging.SendMessage(100);
+                            WinMessaging.SendMessage((int)Parameter.WindowClosedWithChanges);
                             WinMessaging = null;
                             LFAF.Messaging = null;
                             System.Threading.Thread.Sleep(500);
@@ -1326,8 +1322,7 @@ namespace ElleVel.DorreRio
                         // the path.
                         if (!string.IsNullOrEmpty(selectedItem.ItemDestinationPath))
                         {
-                            string destination = selectedItem.ItemDestinationPath.Replace("****", text);
-                            selectedItem.ItemDestinationPath = destination;
+                            selectedItem.ItemDestinationPath = selectedItem.ItemDestinationPath.Replace("****", text);
                         }
                     }
                 }

@@ -85,7 +85,7 @@ namespace ElleVel.DorreRio
             try
             {
                 Logging.InitalizeLogging();
-                Logging.JalleroLogTarget.FileName = System.IO.Path.Combine("DorreRio.log");
+                Logging.JalleroLogTarget.FileName = "DorreRio.log";
 
                 var mapMemContent = string.Empty;
 
@@ -113,7 +113,7 @@ namespace ElleVel.DorreRio
                 while (ClientRoot.EndsWith(@"\"))
                 {
                     ClientRoot = ClientRoot.Substring(0, ClientRoot.LastIndexOf(@"\"));
-                };
+                }
 
                 Client = !String.IsNullOrEmpty(Client) ? Client : ClientRoot.Substring(ClientRoot.LastIndexOf(@"\") + 1);
 
@@ -166,13 +166,13 @@ namespace ElleVel.DorreRio
                 {
                     // Only the first root's children are passed. With D.H.D. not set, that first
                     // root is the first rootDir entry.
-                    var der = new ReceiptManager(ArchiveListItems[0].Children, Messaging, this);
-                    der.Show();
+                    var ag = new ReceiptManager(ArchiveListItems[0].Children, Messaging, this);
+                    ag.Show();
                 }
             }
-            catch (Exception tt)
+            catch (Exception ex)
             {
-                Logger.Error(tt.StackTrace);
+                Logger.Error(ex.StackTrace);
             }
         }
 
@@ -329,9 +329,6 @@ namespace ElleVel.DorreRio
                 ArchiveDirectories = new List<string>();
                 InboxDirectories = new List<JalleroListItem>();
 
-                long size = 0;
-                int sortIndex = 0;
-
                 if (!String.IsNullOrEmpty(StartWindow) && StartWindow.Contains("D.H.D."))
                 {
                     try
@@ -356,8 +353,6 @@ namespace ElleVel.DorreRio
                         ItemDisplayName = "Privat"
                     });
 
-                    sortIndex = 0;
-
                     // Global inbox (A_Scan), beside the client root in the folder holding all clients
                     dir = Path.Combine(ClientRoot.Substring(0, ClientRoot.LastIndexOf(@"\")), "A_Scan");
 
@@ -372,8 +367,6 @@ namespace ElleVel.DorreRio
                         ItemFather = "Inbox",
                         ItemDisplayName = "Mandantenübergreifend"
                     });
-
-                    sortIndex = 0;
 
                     // Mandant inbox
                     dir = Path.Combine(ClientRoot, "Scan");
@@ -625,7 +618,6 @@ namespace ElleVel.DorreRio
             // The size and PDF count are filled by the scan below; they are both 0 for inbox
             // nodes.
             var childTree = getFiles ? GetDirectoriesAndFiles(path, ref size, ref childs, getFiles).OrderBy(i => i.ItemSortIndex).ToList() : InboxDirectories;
-            var currentNodeChildPDFCount = childs > 0 ? childs : 0;
 
             return new JalleroListItem(ItemDestinationShortcuts)
             {
@@ -639,7 +631,7 @@ namespace ElleVel.DorreRio
                 ItemSize = size,
                 ItemSortIndex = sortIndex,
                 ItemFather = father,
-                ItemIsExpanded = size > 0 ? true : false,
+                ItemIsExpanded = size > 0,
                 ItemChildPdfs = childs,
             };
         }

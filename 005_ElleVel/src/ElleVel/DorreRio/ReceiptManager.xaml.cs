@@ -30,9 +30,9 @@ namespace ElleVel.DorreRio
 
         private List<Page> DocumentPages { get; set; }
 
-        public System.Collections.ObjectModel.ObservableCollection<JalleroListItem> ArchiveListItems { get; set; }
+        public ObservableCollection<JalleroListItem> ArchiveListItems { get; set; }
 
-        public System.Collections.ObjectModel.ObservableCollection<JalleroListItem> SelectedPdfFiles { get; set; }
+        public ObservableCollection<JalleroListItem> SelectedPdfFiles { get; set; }
 
 
         /// <summary>
@@ -62,11 +62,11 @@ namespace ElleVel.DorreRio
             // PDFium must be initialized before any viewer loads a document.
             Patagames.Pdf.Net.PdfCommon.Initialize("YOUR-PDFIUM-LICENSE-KEY");
 
-            /// Button 'Open' ausblenden
-            var ButtonOpen = (Button)this.toolbarMain1.Items[0];
+            // Button 'Open' ausblenden
+            var buttonOpen = (Button)this.toolbarMain1.Items[0];
             // Hides the first item of the main PDF toolbar, so the viewer cannot open arbitrary
             // files itself.
-            ButtonOpen.Visibility = Visibility.Hidden;
+            buttonOpen.Visibility = Visibility.Hidden;
         }
 
         private void LoadDocument()
@@ -93,13 +93,13 @@ namespace ElleVel.DorreRio
                 // runs in Loaded and not in the constructor.
                 Window _this = GetWindow(this);
                 WindowInteropHelper helper = new WindowInteropHelper(_this);
-                IntPtr Handle = helper.Handle;
+                IntPtr handle = helper.Handle;
                 // The window ID must be set before message 98 is sent, so the companion can
                 // address this window.
-                LFAF.Messaging.SetThisWinID(Handle.ToInt32());
+                LFAF.Messaging.SetThisWinID(handle.ToInt32());
 
                 // JalleroMessageService Name des neuen Fensters senden
-                LFAF.Messaging.SendMessage(98);
+                LFAF.Messaging.SendMessage((int)Parameter.WindowLoaded);
             }
 
             catch (Exception)
@@ -113,7 +113,7 @@ namespace ElleVel.DorreRio
             {
                 // Tells the companion that this window is closing. Any failure is ignored so
                 // closing is never blocked.
-                LFAF.Messaging.SendMessage(99);
+                LFAF.Messaging.SendMessage((int)Parameter.WindowClosed);
             }
 
             catch (Exception)
@@ -142,8 +142,8 @@ namespace ElleVel.DorreRio
             // WPF still processes every message.
             if (msg == LFAF.Messaging.MsgId)
             {
-                int i = wParam.ToInt32();
-                LFAF.Messaging.ProceedParam(i);
+                int messageValue = wParam.ToInt32();
+                LFAF.Messaging.ProceedParam(messageValue);
             }
 
             return IntPtr.Zero;
@@ -201,40 +201,40 @@ namespace ElleVel.DorreRio
             // so folders and other files leave it hidden.
             this.GridPdf.Visibility = System.Windows.Visibility.Hidden;
 
-            var TreeView = (TreeView)sender;
-            var selecedItem = (JalleroListItem)TreeView.SelectedItem;
+            var treeView = (TreeView)sender;
+            var selectedItem = (JalleroListItem)treeView.SelectedItem;
 
             // Folder selections leave SelectedPdfFiles unchanged.
-            if (selecedItem.ItemType.Equals("File"))
+            if (selectedItem.ItemType.Equals("File"))
             {
                 // The first file ever selected always starts the list, whether or not Ctrl is
                 // held.
                 if (this.SelectedPdfFiles == null)
                 {
                     this.SelectedPdfFiles = new ObservableCollection<JalleroListItem>();
-                    this.SelectedPdfFiles.Add(selecedItem);
+                    this.SelectedPdfFiles.Add(selectedItem);
                 }
 
                 else if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
                     // With either Ctrl key held, the file is appended, and the same file can be
                     // added twice.
-                    this.SelectedPdfFiles.Add(selecedItem);
+                    this.SelectedPdfFiles.Add(selectedItem);
                 }
 
                 else if (!Keyboard.IsKeyDown(Key.LeftCtrl) || !Keyboard.IsKeyDown(Key.RightCtrl))
                 {
                     this.SelectedPdfFiles.Clear();
-                    this.SelectedPdfFiles.Add(selecedItem);
+                    this.SelectedPdfFiles.Add(selectedItem);
                 }
 
                 // The extension check is case-sensitive, and ".pde" files are treated as PDFs.
-                if (selecedItem.ItemName.EndsWith(".pdf") || selecedItem.ItemName.EndsWith(".pde"))
+                if (selectedItem.ItemName.EndsWith(".pdf") || selectedItem.ItemName.EndsWith(".pde"))
                 {
                     this.GridPdf.Visibility = System.Windows.Visibility.Visible;
                     // Each viewer loads the file separately, so the file is opened twice.
-                    this.pdfViewerThumbnails.LoadDocument(selecedItem.ItemSourcePath, null);
-                    this.pdfViewerPrimary.LoadDocument(selecedItem.ItemSourcePath, null);
+                    this.pdfViewerThumbnails.LoadDocument(selectedItem.ItemSourcePath, null);
+                    this.pdfViewerPrimary.LoadDocument(selectedItem.ItemSourcePath, null);
                 }
 
             }
@@ -247,15 +247,15 @@ namespace ElleVel.DorreRio
         private void ArchivTreeViewer_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Double-click hands non-PDF files to the program associated with them in the shell.
-            var TreeView = (TreeView)sender;
-            var selecedItem = (JalleroListItem)TreeView.SelectedItem;
-            if (selecedItem.ItemType.Equals("File") && !(selecedItem.ItemName.EndsWith(".pdf") || selecedItem.ItemName.EndsWith(".pde")))
+            var treeView = (TreeView)sender;
+            var selectedItem = (JalleroListItem)treeView.SelectedItem;
+            if (selectedItem.ItemType.Equals("File") && !(selectedItem.ItemName.EndsWith(".pdf") || selectedItem.ItemName.EndsWith(".pde")))
             {
                 // Disposing releases only the Process object. The started program keeps running
                 // and is not awaited.
                 using (Process externalProcess = new Process())
                 {
-                    externalProcess.StartInfo.FileName = selecedItem.ItemSourcePath;
+                    externalProcess.StartInfo.FileName = selectedItem.ItemSourcePath;
                     externalProcess.StartInfo.CreateNoWindow = true;
                     externalProcess.Start();
                 }
