@@ -60,16 +60,16 @@ namespace ElleVel.JalleroTrennblattgenerierung
             // objects into the page content stream.
             for (int page = 0; page < document.Pages.Count; page++)
             {
-                PdfPage AP = document.Pages[page];
+                PdfPage currentPage = document.Pages[page];
 
-                PdfFont Font = PdfFont.CreateFont(document, "Helvetica", FontCharSet.DEFAULT_CHARSET, false, false, false);
+                PdfFont font = PdfFont.CreateFont(document, "Helvetica", FontCharSet.DEFAULT_CHARSET, false, false, false);
                 // The total is only known once every sheet has been added, so " von N" is stamped
                 // here at save time, right of the "Seite n" text placed by addSeperationSheet;
                 // calling Save twice stamps the count a second time.
                 string str = " von " + document.Pages.Count.ToString();
-                PdfTextObject ofPageObj = PdfTextObject.Create(str, 504f, 806.4f, Font, 20.04f);
-                AP.PageObjects.Add(ofPageObj);
-                AP.GenerateContent(false);
+                PdfTextObject ofPageObj = PdfTextObject.Create(str, 504f, 806.4f, font, 20.04f);
+                currentPage.PageObjects.Add(ofPageObj);
+                currentPage.GenerateContent(false);
             }
 
             document.Save(path, SaveFlags.Incremental, 0);
@@ -95,7 +95,7 @@ namespace ElleVel.JalleroTrennblattgenerierung
             {
                 // For any other key the display name comes from ArchiveStructure.STRUCTURE; an
                 // unknown key gives null, and the heading then shows only the year.
-                subf = ArchiveStructure.STRUCTURE.Where(s => { return s.Key.Equals(subfolder); }).Select(fs => { return fs.Value; }).FirstOrDefault();
+                subf = ArchiveStructure.STRUCTURE.Where(s => s.Key.Equals(subfolder)).Select(fs => fs.Value).FirstOrDefault();
             }
 
             string searchstring = Path.Combine(folder,year,subfolder);
@@ -103,18 +103,18 @@ namespace ElleVel.JalleroTrennblattgenerierung
             // Append a new page to the end.
             document.Pages.InsertPageAt(document.Pages.Count, 595.2756f, 841.8898f);
 
-            PdfPage AP = document.Pages[document.Pages.Count - 1];
+            PdfPage currentPage = document.Pages[document.Pages.Count - 1];
 
-            PdfFont Font = PdfFont.CreateFont(document, "Helvetica", FontCharSet.DEFAULT_CHARSET, false, false, false);
+            PdfFont font = PdfFont.CreateFont(document, "Helvetica", FontCharSet.DEFAULT_CHARSET, false, false, false);
             string str = "Trennblatt \"" + (!String.IsNullOrEmpty(subf) ? subf: String.Empty)  + (!String.IsNullOrEmpty(year) ? " " +year : String.Empty) + "\"";
-            PdfTextObject textObj = PdfTextObject.Create(str, 43.2f, 806.4f, Font, 20.04f);
-            AP.PageObjects.Add(textObj);
+            PdfTextObject textObj = PdfTextObject.Create(str, 43.2f, 806.4f, font, 20.04f);
+            currentPage.PageObjects.Add(textObj);
 
             // The page just appended is the last one, so the page count equals its one-based
             // number.
             str = String.Format("Seite {0}", document.Pages.Count);
-            textObj = PdfTextObject.Create(str, 432f, 806.4f, Font, 20.04f);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 432f, 806.4f, font, 20.04f);
+            currentPage.PageObjects.Add(textObj);
             
             // A 0.72 pt tall filled rectangle serves as the horizontal rule under the heading; the
             // second one separates the detail block from the QR code.
@@ -125,7 +125,7 @@ namespace ElleVel.JalleroTrennblattgenerierung
             pathObj.Path.Add(new FS_PATHPOINTF(565.92f, 792.72f, PathPointFlags.LineTo));
             pathObj.Path.Add(new FS_PATHPOINTF(29.52f, 792.72f, PathPointFlags.LineTo));
             pathObj.Path.Add(new FS_PATHPOINTF(29.52f, 792f, PathPointFlags.LineTo | PathPointFlags.CloseFigure));
-            AP.PageObjects.Add(pathObj);
+            currentPage.PageObjects.Add(pathObj);
 
             pathObj = PdfPathObject.Create(FillModes.Alternate, false);
             pathObj.FillColor = FS_COLOR.Black;
@@ -134,36 +134,36 @@ namespace ElleVel.JalleroTrennblattgenerierung
             pathObj.Path.Add(new FS_PATHPOINTF(565.92f, 540.72f, PathPointFlags.LineTo));
             pathObj.Path.Add(new FS_PATHPOINTF(29.52f, 540.72f, PathPointFlags.LineTo));
             pathObj.Path.Add(new FS_PATHPOINTF(29.52f, 540f, PathPointFlags.LineTo | PathPointFlags.CloseFigure));
-            AP.PageObjects.Add(pathObj);
+            currentPage.PageObjects.Add(pathObj);
 
             str = "Mandant: .........................  " + this.client;
-            textObj = PdfTextObject.Create(str, 43.2f, 748.8f, Font, 13);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 748.8f, font, 13);
+            currentPage.PageObjects.Add(textObj);
 
             str = "Digitalisiert am: ...............  " + this.date;
-            textObj = PdfTextObject.Create(str, 43.2f, 712.8f, Font, 13);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 712.8f, font, 13);
+            currentPage.PageObjects.Add(textObj);
 
             str = "Digitalisiert von: ...............  " + this.digitalizer;
-            textObj = PdfTextObject.Create(str, 43.2f, 676.8f, Font, 13);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 676.8f, font, 13);
+            currentPage.PageObjects.Add(textObj);
 
             str = "Gespeichert in: ................  " + searchstring;
-            textObj = PdfTextObject.Create(str, 43.2f, 640.8f, Font, 13);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 640.8f, font, 13);
+            currentPage.PageObjects.Add(textObj);
 
             // Only the first address of a semicolon-separated list is printed, followed by ";
             // ..."; the QR code below still carries the full string.
             str = "E-Mail-Benachrichtigung:   " + (mail.Contains(";") ?  mail.Substring(0, mail.IndexOf(";")) + "; ...": mail);
-            textObj = PdfTextObject.Create(str, 43.2f, 604.8f, Font, 13);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 604.8f, font, 13);
+            currentPage.PageObjects.Add(textObj);
 
             // bool.Parse throws a FormatException unless autoprocessing is "True" or "False"
             // (case-insensitive, surrounding whitespace allowed), so a bad constructor argument
             // only fails here.
             str = "Autoverarbeitung: ............  " + (bool.Parse(this.autoprocessing) ? "Ja" : "Nein");
-            textObj = PdfTextObject.Create(str, 43.2f, 568.8f, Font, 13);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 568.8f, font, 13);
+            currentPage.PageObjects.Add(textObj);
 
 
             // The format string yields IXVARIA_AGROQR: followed by a JSON-like object with keys
@@ -183,7 +183,7 @@ namespace ElleVel.JalleroTrennblattgenerierung
             using (MemoryStream memoryStream = new MemoryStream())
             {
                 renderer.WriteToStream(qrcode.Matrix, ImageFormat.Bmp, memoryStream);
-                System.Drawing.Image img = System.Drawing.Image.FromStream(memoryStream) as Bitmap;
+                System.Drawing.Image img = System.Drawing.Image.FromStream(memoryStream);
                 
 
                 // The bitmap is copied into a PdfBitmap because PdfImageObject takes that type
@@ -198,23 +198,23 @@ namespace ElleVel.JalleroTrennblattgenerierung
                 // The matrix scales the image to 120 x 120 points with its lower-left corner at
                 // (439.2, 619.2), so the code sits at the right edge beside the detail lines.
                 pdfImage.Matrix = new FS_MATRIX(120, 0, 0, 120, 439.2f, 619.2f);
-                AP.PageObjects.Add(pdfImage);
+                currentPage.PageObjects.Add(pdfImage);
                 img.Dispose();
                 barcodeBitmap.Dispose();
             }
 
 
             str = "Legen Sie dieses Trennblatt an den Beginn der Unterlagen für \"" + searchstring + "\".";
-            textObj = PdfTextObject.Create(str, 43.2f, 144f, Font, 12f);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 144f, font, 12f);
+            currentPage.PageObjects.Add(textObj);
 
             str = "Sie können dieses Trennblatt auch mehrmals verwenden, um Unterlagen des Mandanten";
-            textObj = PdfTextObject.Create(str, 43.2f, 108f, Font, 12f);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 108f, font, 12f);
+            currentPage.PageObjects.Add(textObj);
 
             str = client + " nach \"" + searchstring + "\" zu sortieren.";
-            textObj = PdfTextObject.Create(str, 43.2f, 93.6f, Font, 12f);
-            AP.PageObjects.Add(textObj);
+            textObj = PdfTextObject.Create(str, 43.2f, 93.6f, font, 12f);
+            currentPage.PageObjects.Add(textObj);
         }
 
     }
