@@ -14,7 +14,7 @@ namespace DatevDocumentManagement
         public static FileTarget TransferToDatevDebug { get; set; }
         public static FileTarget TransferToDatevError { get; set; }
 
-        public static void InitalizeLogging()
+        public static void InitializeLogging()
         {
             var config = new LoggingConfiguration();
 

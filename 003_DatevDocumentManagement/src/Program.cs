@@ -50,7 +50,7 @@ namespace DatevDocumentManagement
             PostFileError = new List<PostFile>();
             Start = DateTime.Now;
             DocCntr = 0;
-            Logging.InitalizeLogging();
+            Logging.InitializeLogging();
 
             if (args.Length == 0)
             {

@@ -7,12 +7,12 @@ namespace ElleVel.Common
     public class Logging
     {
         /// <summary>
-        /// The one log file; callers set its FileName after InitalizeLogging. A later call keeps
+        /// The one log file; callers set its FileName after InitializeLogging. A later call keeps
         /// this target, so the name a caller set stays in force.
         /// </summary>
         public static FileTarget JalleroLogTarget { get; set; }
 
-        public static void InitalizeLogging()
+        public static void InitializeLogging()
         {
             var config = new LoggingConfiguration();
 

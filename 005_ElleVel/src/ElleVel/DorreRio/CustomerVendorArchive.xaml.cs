@@ -37,7 +37,7 @@ namespace ElleVel.DorreRio
             // reordered.
             this.ArchiveListItems = archiveListItems.OrderBy(i => i.ItemSortIndex).ToList();
 
-            Logging.InitalizeLogging();
+            Logging.InitializeLogging();
 
             this.DocumentPages = new List<Page>();
 

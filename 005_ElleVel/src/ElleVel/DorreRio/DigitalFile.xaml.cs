@@ -48,7 +48,7 @@ namespace ElleVel.DorreRio
         {
             try
             {
-                Logging.InitalizeLogging();
+                Logging.InitializeLogging();
                 Logging.JalleroLogTarget.FileName = "DorreRio.log";
                 LFAF = lfaf;
                 WinMessaging = messaging;
@@ -59,7 +59,7 @@ namespace ElleVel.DorreRio
                 // ordering.
                 ArchiveListItems = archiveListItems.OrderBy(i => i.ItemSortIndex).ToList();
                 LastClients = LFAF.GetLastClients();
-                Logging.InitalizeLogging();
+                Logging.InitializeLogging();
                 DocumentPages = new List<ElleVel.Common.Page>();
                 InitializeComponent();
 

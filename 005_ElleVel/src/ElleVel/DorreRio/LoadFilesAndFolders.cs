@@ -84,7 +84,7 @@ namespace ElleVel.DorreRio
         {
             try
             {
-                Logging.InitalizeLogging();
+                Logging.InitializeLogging();
                 Logging.JalleroLogTarget.FileName = "DorreRio.log";
 
                 var mapMemContent = string.Empty;
